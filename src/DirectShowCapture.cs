@@ -1091,9 +1091,20 @@ namespace StarTrek
               // uses a negative stride to walk upward. For example, a 640x480 RGB24 frame has a
               // stride of 1920, so scan0 is the array base plus 479*1920 and the stride is -1920.
               // The result is an upright image.
-              int scan0 = (int)handle.AddrOfPinnedObject() + (m_videoHeight - 1) * m_stride;
-              bitmap = new Bitmap(m_videoWidth, m_videoHeight,
-                  -m_stride, PixelFormat.Format24bppRgb, (IntPtr)scan0);
+              long scan0 = (long)handle.AddrOfPinnedObject() + (m_videoHeight - 1) * m_stride;
+              // Mono's libgdiplus does not draw a 24-bit bitmap over borrowed memory correctly, so the
+              // rows are copied, walking up from scan0, into a bitmap that owns its pixels.
+              bitmap = new Bitmap(m_videoWidth, m_videoHeight, PixelFormat.Format24bppRgb);
+              BitmapData data = bitmap.LockBits(new Rectangle(0, 0, m_videoWidth, m_videoHeight),
+                  ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+              unsafe
+              {
+                  for (int row = 0; row < m_videoHeight; row++)
+                  {
+                      Buffer.MemoryCopy((void*)(scan0 - row * m_stride), (void*)(data.Scan0 + row * data.Stride), data.Stride, m_stride);
+                  }
+              }
+              bitmap.UnlockBits(data);
               handle.Free();
 
               // get_brightest receives the full uncropped frame. CaptureCompleted receives only
