@@ -1427,7 +1427,7 @@ namespace StarTrek
 
             if ((XDP.Bypass == false) && (t > 0))
             {
-                ret = backlashCheck(XDP);
+                ret = backlashCheck(ref XDP);
                 if (ret)
                 {
                     // Recomputed because backlashCheck may have added the backlash time to
@@ -1452,7 +1452,7 @@ namespace StarTrek
 
             if ((YDP.Bypass == false) && (t > 0))
             {
-                ret = backlashCheck(YDP);
+                ret = backlashCheck(ref YDP);
                 if (ret)
                 {
                     t = (int)(YDP.time / pForm.minimumcontrolunit);
@@ -1469,7 +1469,7 @@ namespace StarTrek
         /// </summary>
         /// <param name="DP"></param>
         /// <returns></returns>
-        bool backlashCheck(drive_params DP)
+        bool backlashCheck(ref drive_params DP)
         {
             bool ret = true; //動いたかどうか調べるためのもの リターンコード
 

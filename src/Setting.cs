@@ -59,11 +59,11 @@ namespace StarTrek
         public double AverageSpan = 1.0;      // sec
         public double weightrate = 0.5;
         public double estimaterate = 1.0;
-        public double ControlPeriod = 2.0;    // sec
+        public double ControlPeriod = 1.0;    // sec
         public int LineWidth = 10;            // pixel
         public double Contrast_rate = 0.5;
-        public double Xdotthreshold = 1.0;    // pixel
-        public double Ydotthreshold = 1.0;
+        public double Xdotthreshold = 1.5;    // pixel
+        public double Ydotthreshold = 1.5;
         public int Xthreshold = 10;           // unit(minimumcontrolunit)
         public int Ythreshold = 10;
         public double Xstaticrate = 1.0;
