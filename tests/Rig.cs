@@ -126,10 +126,12 @@ namespace StarTrek.Tests
             }
         }
 
-        public void Close()
+        /// <summary>Closes the window; gives the texts of the boxes that closing showed (they are answered).</summary>
+        public List<string> Close()
         {
-            if (Form != null && !Form.IsDisposed) UI(() => Form.Close());
+            var texts = Dialogs.Answer(() => { if (Form != null && !Form.IsDisposed) UI(() => Form.Close()); });
             ui.Join(20000);
+            return texts;
         }
 
         public void Dispose()

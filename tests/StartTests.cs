@@ -16,7 +16,7 @@ namespace StarTrek.Tests
                 Assert.InRange(o.x, -15, 15);
                 Assert.InRange(o.y, -15, 15);
                 rig.UI(() => rig.Form.S.current.LineWidth = 17);
-                rig.Close();
+                Assert.Empty(rig.Close());
                 Assert.Contains(rig.Commands, c => c.c == "bye");
                 Assert.Equal(17, new Setting(Path.Combine(rig.Dir, main.settingfile)).current.LineWidth);
             }

@@ -236,14 +236,15 @@ namespace DShow
             mediaType.formatSize = 0;
         }
 
-        /// <summary>Finds the num-th pin of a direction; the stand-in filters name their pins In0, Out0, Out1.</summary>
+        /// <summary>
+        /// Finds the num-th pin of a direction (the stand-in filters name their pins In0, Out0, Out1); a filter
+        /// without it gives null and success, so that a caller can go on through the graph.
+        /// </summary>
         public static int GetPin(IBaseFilter filter, PinDirection dirrequired, int num, out IPin ppPin)
         {
-            ppPin = null;
             IPin pin;
-            int hr = filter.FindPin((dirrequired == PinDirection.Input ? "In" : "Out") + num, out pin);
-            if (hr == 0) ppPin = pin;
-            return hr;
+            ppPin = filter.FindPin((dirrequired == PinDirection.Input ? "In" : "Out") + num, out pin) == 0 ? pin : null;
+            return 0;
         }
 
         public static bool ShowTunerPinDialog(ICaptureGraphBuilder2 bld, IBaseFilter flt, IntPtr hwnd, string title)
