@@ -47,7 +47,7 @@ namespace StarTrek.Tests
             ui.IsBackground = true;
             ui.Start();
             Assert.True(created.Wait(30000), "main window did not open");
-            Until(() => UI(() => Form.P.getnew().t > DateTime.MinValue), 20, "no star reading");
+            Until(() => UI(() => Form.P.getaverage(Form.S, 1, 0).p.x >= 0), 20, "no star reading");
         }
 
         static string FindTop()
@@ -147,7 +147,13 @@ namespace StarTrek.Tests
     /// <summary>Answers the modal boxes that an action opens, and tells what they said.</summary>
     static class Dialogs
     {
-        public static List<string> Answer(Action action, DialogResult answer = DialogResult.OK, double seconds = 60)
+        /// <summary>The k-th box gets answers[k] (the last one for the rest; OK with none).</summary>
+        public static List<string> Answer(Action action, params DialogResult[] answers)
+        {
+            return Answer(action, 60, answers);
+        }
+
+        public static List<string> Answer(Action action, double seconds, params DialogResult[] answers)
         {
             var texts = new List<string>();
             var seen = new HashSet<Form>(Open());
@@ -164,6 +170,7 @@ namespace StarTrek.Tests
                     if (seen.Contains(f) || !f.IsHandleCreated || !f.Visible) continue;
                     seen.Add(f);
                     texts.Add(Text(f));
+                    DialogResult answer = answers.Length == 0 ? DialogResult.OK : answers[Math.Min(texts.Count, answers.Length) - 1];
                     f.BeginInvoke((MethodInvoker)(() => f.DialogResult = answer));
                 }
                 Thread.Sleep(50);
