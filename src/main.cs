@@ -582,7 +582,18 @@ namespace StarTrek
 
         private void cameraSettingMenu_Click(object sender, EventArgs e)
         {
-            using (ReleaseSetting r = new ReleaseSetting(this)) r.ShowDialog(this);
+            using (ReleaseSetting r = new ReleaseSetting(this))
+            {
+                left_align(r);
+                r.ShowDialog(this);
+            }
+        }
+
+        /// <summary>Mono's NumericUpDown shows no right-aligned text, so the dialog's numbers are aligned left.</summary>
+        private static void left_align(System.Windows.Forms.Control c)
+        {
+            if (c is NumericUpDown) ((NumericUpDown)c).TextAlign = HorizontalAlignment.Left;
+            foreach (System.Windows.Forms.Control child in c.Controls) left_align(child);
         }
 
         private void closeMenu_Click(object sender, EventArgs e)
@@ -712,7 +723,7 @@ namespace StarTrek
 
         private void guide(bool wait)
         {
-            Lock_ON.BeginInvoke((MethodInvoker)(() => Lock_ON.BackColor = Color.DarkRed));
+            Lock_ON.BeginInvoke((MethodInvoker)(() => { Lock_ON.BackColor = Color.DarkRed; Lock_ON.ForeColor = Color.White; }));
             display(Lock_ON, MSG.main(93, S));
             controlor.send("LOCKON", 0);
             if (S.current.autorelease) BeginInvoke((MethodInvoker)start_release);
@@ -745,7 +756,7 @@ namespace StarTrek
                 MSG.MSGBOX(MSG.main(93, S) + MSG.main(96, S), MSG.BeepType.MB_ICONEXCLAMATION);
             }
             display(Lock_ON, MSG.main(5, S));
-            Lock_ON.BeginInvoke((MethodInvoker)(() => Lock_ON.BackColor = SystemColors.Control));
+            Lock_ON.BeginInvoke((MethodInvoker)(() => { Lock_ON.BackColor = SystemColors.Control; Lock_ON.ForeColor = SystemColors.ControlText; }));
         }
 
         /// <summary>制御ログ（移動一回が一行）をログフォルダに書く</summary>

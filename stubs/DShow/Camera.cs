@@ -94,9 +94,19 @@ namespace DShow
     {
         public static int Show(IntPtr owner, string caption, object o, DsCAUUID pages)
         {
-            SimCamera cam = o as SimCamera ?? SimCamera.Current;
+            SimCamera cam = SimCamera.Current;
             var text = new System.Text.StringBuilder();
-            text.AppendLine("Object: " + (o is SimCamera ? SimCamera.FriendlyName : o == null ? "none" : o.GetType().Name));
+            string name = o == null ? "none" : o.GetType().Name;
+            var filter = o as IBaseFilter;
+            if (filter != null)
+            {
+                var info = new FilterInfo();
+                Guid id;
+                filter.QueryFilterInfo(info);
+                filter.GetClassID(out id);
+                name = info.achName + " {" + id + "}";
+            }
+            text.AppendLine("Object: " + name);
             for (int i = 0; i < pages.cElems; i++)
             {
                 byte[] g = new byte[16];

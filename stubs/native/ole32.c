@@ -1,7 +1,8 @@
 /* STAND-IN for the Windows DLLs ole32.dll (CoCreateInstance), olepro32.dll (OleCreatePropertyFrame)
  * and user32.dll's MessageBeep, which Mono on Linux does not have. Built as libole32.dll.so.
  * CoCreateInstance asks the factory that the DShow stand-in registered for the object and hands it
- * out behind a small IUnknown proxy, so that Mono keeps it as a COM object (an RCW). */
+ * out behind a small IUnknown proxy, so that Mono keeps it as a COM object (an RCW). The proxy's count is
+ * atomic: Mono's finalizer thread releases RCWs while the UI thread uses them. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -22,16 +23,16 @@ static const GUID IID_IUnknown = {0, 0, 0, {0xC0, 0, 0, 0, 0, 0, 0, 0x46}};
 static int proxy_qi(IUnknown *self, const GUID *iid, void **out) {
   Proxy *p = (Proxy *)self;
   if (memcmp(iid, &IID_IUnknown, sizeof(GUID)) == 0) {
-    p->refs++;
+    __atomic_add_fetch(&p->refs, 1, __ATOMIC_SEQ_CST);
     *out = self;
     return 0;
   }
   return p->inner->vtbl->QueryInterface(p->inner, iid, out);
 }
-static unsigned int proxy_addref(IUnknown *self) { return ++((Proxy *)self)->refs; }
+static unsigned int proxy_addref(IUnknown *self) { return __atomic_add_fetch(&((Proxy *)self)->refs, 1, __ATOMIC_SEQ_CST); }
 static unsigned int proxy_release(IUnknown *self) {
   Proxy *p = (Proxy *)self;
-  int left = --p->refs;
+  int left = __atomic_sub_fetch(&p->refs, 1, __ATOMIC_SEQ_CST);
   if (left == 0) {
     p->inner->vtbl->Release(p->inner);
     free(p);
