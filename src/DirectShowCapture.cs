@@ -1088,12 +1088,11 @@ namespace StarTrek
               // convert captured data to a image
               GCHandle handle = GCHandle.Alloc(frameArray, GCHandleType.Pinned);
               // The sample buffer holds a bottom-up DIB, so the bitmap starts at the last row and
-              // uses a negative stride to walk upward. For example, a 640x480 RGB24 frame has a
-              // stride of 1920, so scan0 is the array base plus 479*1920 and the stride is -1920.
-              // The result is an upright image.
+              // walks upward. For example, a 640x480 RGB24 frame has a
+              // stride of 1920, so scan0 is the array base plus 479*1920 and each next row is 1920 lower.
+              // The result is an upright image. Mono's libgdiplus does not draw a 24-bit bitmap over
+              // borrowed memory, so the rows are copied into a bitmap that owns its pixels.
               long scan0 = (long)handle.AddrOfPinnedObject() + (m_videoHeight - 1) * m_stride;
-              // Mono's libgdiplus does not draw a 24-bit bitmap over borrowed memory correctly, so the
-              // rows are copied, walking up from scan0, into a bitmap that owns its pixels.
               bitmap = new Bitmap(m_videoWidth, m_videoHeight, PixelFormat.Format24bppRgb);
               BitmapData data = bitmap.LockBits(new Rectangle(0, 0, m_videoWidth, m_videoHeight),
                   ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);

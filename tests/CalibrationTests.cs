@@ -122,6 +122,22 @@ namespace StarTrek.Tests
         }
 
         [Fact]
+        public void PressingCalibrationAgainStopsAndClearsIt()
+        {
+            using (var rig = new Rig())
+            {
+                Dialogs.Answer(() => rig.UI(() => rig.Form.Leanning.PerformClick()));
+                Rig.Until(() => rig.Commands.Any(c => c.c == "eon"), 20, "calibration did not run East");
+                rig.UI(() => rig.Form.Leanning.PerformClick());
+                Assert.Equal(MSG.main(7, rig.S), rig.UI(() => rig.Form.Leanning.Text));
+                Assert.Equal(5, rig.Form.lean);
+                Rig.Until(() => rig.Commands.Any(c => c.c == "eof"), 3, "East was not stopped");
+                Thread.Sleep(3000);
+                Assert.DoesNotContain(rig.Commands, c => c.c == "won");
+            }
+        }
+
+        [Fact]
         public void BacklashTimeIsAddedToTheTimedMove()
         {
             using (var rig = new Rig(s => s.LogFolder = "logs"))

@@ -29,6 +29,11 @@ namespace StarTrek.Tests
                 Assert.True(after.x - before.x > 8, "the star did not move west");
                 Assert.True(rig.Offset().x - after.x < 1.5, "the star did not stop");
                 Assert.Equal(new[] { "won", "wof" }, rig.Commands.Select(c => c.c).Where(c => c.StartsWith("w")).ToArray());
+                rig.UI(() => rig.Form.ACC.PerformClick());
+                Rig.Until(() => rig.UI(() => rig.Form.ACC.BackColor) == System.Drawing.Color.DarkRed, 3, "ACC not on");
+                rig.UI(() => rig.Form.ACC.PerformClick());
+                Rig.Until(() => rig.UI(() => rig.Form.ACC.BackColor) == System.Drawing.Color.DimGray, 3, "ACC not off");
+                Assert.Equal(new[] { "aon", "aof" }, rig.Commands.Select(c => c.c).Where(c => c.StartsWith("a")).ToArray());
                 var lines = rig.UI(() => ((ListBox)rig.Form.CMDMON.Controls[0]).Items.Cast<string>().ToList());
                 Assert.Contains(lines, l => l.EndsWith(" West(100) True"));
                 Assert.Contains(lines, l => l.EndsWith(" West(-1) True"));

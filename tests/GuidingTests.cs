@@ -62,6 +62,23 @@ namespace StarTrek.Tests
         }
 
         [Fact]
+        public void AutoReleaseStartsWithGuidingAndEndsWithIt()
+        {
+            using (var rig = new Rig(s => { s.autorelease = true; s.exprose[0] = new exposure { time = 30, count = 1, enabled = true }; }))
+            {
+                CalibrationTests.Calibrated(rig);
+                Rig.Until(() => rig.Commands.Any(c => c.c == "ron"), 5, "the sequence did not start");
+                var texts = Dialogs.Answer(() =>
+                {
+                    rig.UI(() => rig.Form.Lock_ON.PerformClick());
+                    Rig.Until(() => rig.UI(() => rig.Form.release.BackColor) == System.Drawing.Color.DimGray, 10, "the sequence did not end");
+                });
+                Assert.Equal(new[] { MSG.main(93, rig.S) + MSG.main(96, rig.S) }, texts.ToArray());
+                Assert.Equal(new[] { "ron", "rof" }, rig.Commands.Select(c => c.c).Where(c => c.StartsWith("r")).ToArray());
+            }
+        }
+
+        [Fact]
         public void ErrorLogSaysWhenThereIsNothingOrNoFolder()
         {
             using (var m = new main(new Setting(Path.Combine(Path.GetTempPath(), "none.xml"))))
