@@ -340,12 +340,8 @@ namespace StarTrek
         /// <summary>ガイド星の位置: 最輝点（darkpoint では最暗点）付近の輝度加重重心と、その強さ</summary>
         internal static position reading(Bitmap b, bool darkpoint)
         {
-            int w = b.Width, h = b.Height;
-            BitmapData d = b.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-            byte[] px = new byte[d.Stride * h];
-            System.Runtime.InteropServices.Marshal.Copy(d.Scan0, px, 0, px.Length);
-            int stride = d.Stride;
-            b.UnlockBits(d);
+            int w = b.Width, h = b.Height, stride;
+            byte[] px = pixels(b, out stride);
 
             int[] v = new int[w * h];
             long sum = 0;
@@ -380,6 +376,17 @@ namespace StarTrek
             return new position(DateTime.Now, new point(sx / sw, sy / sw), v[best] - mean);
         }
 
+        /// <summary>24-bit pixels of a bitmap (top row first), and the bytes of a row</summary>
+        private static byte[] pixels(Bitmap b, out int stride)
+        {
+            BitmapData d = b.LockBits(new Rectangle(0, 0, b.Width, b.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+            byte[] px = new byte[d.Stride * b.Height];
+            System.Runtime.InteropServices.Marshal.Copy(d.Scan0, px, 0, px.Length);
+            stride = d.Stride;
+            b.UnlockBits(d);
+            return px;
+        }
+
         /// <summary>ガイド画像一枚ごとに位置を一つ記録する</summary>
         private void CaptureCompleted(Bitmap b)
         {
@@ -407,9 +414,10 @@ namespace StarTrek
             if (searching)
             {
                 searching = false;
-                Point p = brightest(b, S.current.darkpoint, 0, 0).Location;
-                Camera.X = p.X;
-                Camera.Y = p.Y;
+                // The centroid near the brightest (darkest) point of the full frame, in video pixels.
+                point p = reading(b, S.current.darkpoint).p;
+                Camera.X = (int)Math.Round(p.x);
+                Camera.Y = (int)Math.Round(p.y);
                 scope_changed();
             }
             if (takingdark)
@@ -420,39 +428,25 @@ namespace StarTrek
             }
         }
 
-        /// <summary>
-        /// 最輝点（darkpoint では最暗点）。With a threshold above zero, every pixel beyond it is listed as well.
-        /// </summary>
-        internal static Rectangle brightest(Bitmap b, bool darkpoint, int threshold, int darkthreshold, List<Point> beyond = null)
-        {
-            Point best = Point.Empty;
-            int bestv = -1;
-            for (int y = 0; y < b.Height; y++)
-            {
-                for (int x = 0; x < b.Width; x++)
-                {
-                    Color c = b.GetPixel(x, y);
-                    int l = (c.R + c.G + c.B) / 3;
-                    if (beyond != null && (darkpoint ? l < darkthreshold : l > threshold)) beyond.Add(new Point(x, y));
-                    if (darkpoint) l = 255 - l;
-                    if (l > bestv)
-                    {
-                        bestv = l;
-                        best = new Point(x, y);
-                    }
-                }
-            }
-            return new Rectangle(best, b.Size);
-        }
-
-        /// <summary>ダークイメージからホットスポットを求める</summary>
+        /// <summary>ダークイメージからホットスポット（輝点サンプルレベルを超える点、darkpoint では暗点サンプルレベル未満の点）を求める</summary>
         private void load_holes()
         {
             if (!File.Exists(darkfile)) return;
             var list = new List<Point>();
             using (Bitmap dark = new Bitmap(darkfile))
             {
-                DarkImageSize = brightest(dark, S.current.darkpoint, S.current.BrightThreshold, S.current.DarkThreshold, list).Size;
+                int stride;
+                byte[] px = pixels(dark, out stride);
+                for (int y = 0; y < dark.Height; y++)
+                {
+                    for (int x = 0; x < dark.Width; x++)
+                    {
+                        int o = y * stride + x * 3;
+                        int l = (px[o] + px[o + 1] + px[o + 2]) / 3;
+                        if (S.current.darkpoint ? l < S.current.DarkThreshold : l > S.current.BrightThreshold) list.Add(new Point(x, y));
+                    }
+                }
+                DarkImageSize = dark.Size;
             }
             holes = list.ToArray();
         }

@@ -74,10 +74,13 @@ namespace StarTrek.Tests
             using (var rig = new Rig())
             {
                 dir = rig.Dir;
-                var texts = Dialogs.Answer(() => rig.Call("darkImageMenu_Click", rig.Form, EventArgs.Empty));
-                Assert.Empty(texts);
-                Rig.Until(() => File.Exists(Path.Combine(dir, main.darkfile)), 5, "no dark image");
-                Thread.Sleep(500);
+                var texts = Dialogs.Answer(() =>
+                {
+                    rig.Call("darkImageMenu_Click", rig.Form, EventArgs.Empty);
+                    Rig.Until(() => File.Exists(Path.Combine(dir, main.darkfile)), 5, "no dark image");
+                    Thread.Sleep(500);
+                });
+                Assert.Equal(new[] { MSG.sett(60, rig.S) }, texts.ToArray());
             }
             using (var rig = new Rig(s => s.fillspots = true, dir))
             {
