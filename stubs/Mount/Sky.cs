@@ -22,7 +22,8 @@ namespace DShow
         public double X, Y;
         int decLast;
         double decSlack;
-        byte[] noise;
+        byte[] noise, frame;
+        readonly Random rnd = new Random();
         DateTime lastRead;
 
         public static string FilePath
@@ -86,14 +87,13 @@ namespace DShow
         {
             Load();
             int size = w * h * 3;
-            var rnd = new Random();
             if (noise == null || noise.Length != size + 3 * 997)
             {
                 noise = new byte[size + 3 * 997];
                 for (int i = 0; i < noise.Length; i += 3)
                     noise[i] = noise[i + 1] = noise[i + 2] = (byte)(Background + rnd.Next(Noise));
+                frame = new byte[size];
             }
-            byte[] frame = new byte[size];
             Buffer.BlockCopy(noise, 3 * rnd.Next(997), frame, 0, size);
             for (int i = 0; i < HotPixels.GetLength(0); i++)
                 Put(frame, w, h, (int)(HotPixels[i, 0] * w), (int)(HotPixels[i, 1] * h), HotValue);
