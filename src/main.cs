@@ -94,6 +94,7 @@ namespace StarTrek
             BP = new BackPanel(this);
             single_buffer(Backpanel);
             single_buffer(CapturedPicBox);
+            foreach (System.Windows.Forms.Control c in moveC) single_buffer(c);
             if (S.current.shrink) Shrink.do_it(this);
         }
 
@@ -401,8 +402,9 @@ namespace StarTrek
             Yvalue.Text = a.p.y.ToString("0.0");
         }
 
-        /// <summary>Mono's double-buffered PictureBox shows no 24-bit image, so the two monitors paint straight to the screen.</summary>
-        private static void single_buffer(PictureBox box)
+        /// <summary>Mono's double-buffered PictureBox shows no 24-bit image, so the two monitors paint straight to the screen;
+        /// the direction buttons too, since Controlor.send colours them from other threads and Mono's back buffer is not thread-safe.</summary>
+        private static void single_buffer(System.Windows.Forms.Control box)
         {
             typeof(System.Windows.Forms.Control).GetMethod("SetStyle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(box, new object[] { ControlStyles.OptimizedDoubleBuffer | ControlStyles.DoubleBuffer, false });
@@ -646,11 +648,10 @@ namespace StarTrek
             {
                 leanThread.Abort();
                 leanThread.Join();
-                foreach (System.Windows.Forms.Control c in new System.Windows.Forms.Control[] { East, West, South, North })
+                new Thread(() =>
                 {
-                    System.Windows.Forms.Control d = c;
-                    new Thread(() => controlor.send(d, -1)) { IsBackground = true }.Start();
-                }
+                    foreach (System.Windows.Forms.Control c in new System.Windows.Forms.Control[] { East, West, South, North }) controlor.send(c, -1);
+                }) { IsBackground = true }.Start();
                 load_CAL = false;
                 LeanningClear();
                 return;
