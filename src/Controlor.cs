@@ -1119,7 +1119,7 @@ namespace StarTrek
 
                 if (an < bn) an = bn; //大きい方を使い2軸の同期を保養する
                 x -= L1.B.Xfreerun * an;
-                y -= L2.B.Xfreerun * an;
+                y -= L2.B.Yfreerun * an;
 
 
                 bool xtouch = false;

@@ -154,6 +154,11 @@ namespace StarTrek.Tests
                 controllog log = rig.Form.Control.Single();
                 Assert.Equal(1, log.Xaxis.direction);
                 Assert.Equal((int)((log.Xaxis.time + 200) / rig.Form.minimumcontrolunit), log.Xaxis.commandtime);
+                // 5 px to the right splits into RA (5 cos²A) and DEC (-5 sinA cosA); each axis is net of
+                // its own drift over the longer backlash (DEC's).
+                double an = DShow.Sky.DecBacklash * 1000;
+                Assert.Equal(5 * Math.Cos(A) * Math.Cos(A) - DShow.Sky.DriftX / 1000 * an, log.Xaxis.distance, 6);
+                Assert.Equal(-5 * Math.Sin(A) * Math.Cos(A) - DShow.Sky.DriftY / 1000 * an, log.Yaxis.distance, 6);
                 Assert.Contains(rig.Commands, cmd => cmd.c == "w" + log.Xaxis.commandtime.ToString("00"));
             }
         }
