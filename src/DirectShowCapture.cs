@@ -163,7 +163,7 @@ namespace StarTrek
       }
 
       // Camera capture image parameters
-      long nextcap;
+      int nextcap;
       string sformat;
       int iFrameRate;
       int iWidth;
