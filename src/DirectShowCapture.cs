@@ -512,6 +512,7 @@ namespace StarTrek
       }
       finally
       {
+        if (media_type != null) { DsUtils.FreeAMMediaType(media_type); }
         Marshal.ReleaseComObject(iconfig);
       }
     }
@@ -579,7 +580,7 @@ namespace StarTrek
         // Delete the media type when you are done.
         DsUtils.FreeAMMediaType(media_type);
         media_type = null;
-        return true;
+        return hr >= 0;
       }
       catch
       {
@@ -750,6 +751,7 @@ namespace StarTrek
         catch
         {
           active = false;
+          MSG.MSGBOX(MSG.dscp(7, pForm.S), MSG.BeepType.MB_ICONHAND);
           return false;
         }
       }
@@ -858,6 +860,9 @@ namespace StarTrek
                   // " @" marks a filter whose first input pin is connected (ConnectedTo returned
                   // 0). Filters with no input pin get -1 and no mark.
                   allfilters += info.achName + "\t" + mClass.ToString() + ((count == 0) ? "\t @" : "") + "\r\n";
+                  release_object(pinTo); pinTo = null;
+                  release_object(pin); pin = null;
+                  Marshal.ReleaseComObject(f);
               }
           } while (hr == 0);
           info = null;
@@ -1125,6 +1130,7 @@ namespace StarTrek
               if (dspbmp == null || 
                   dspbmp.Width != PB.Width || dspbmp.Height != PB.Height)
               {
+                  if (dspbmp != null) { dspbmp.Dispose(); }
                   dspbmp = new Bitmap(PB.Width, PB.Height, PixelFormat.Format24bppRgb);
                   if (g != null) { g.Dispose(); g = null; }
               }

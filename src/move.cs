@@ -127,13 +127,14 @@ namespace StarTrek{
      // moves on.
      if(pForm.mtcf.metcalfemode!=0){
        //前回の線を基板色で塗りつぶし
-       g.FillRegion(new SolidBrush(basecolor),r1);
+       using(SolidBrush sb=new SolidBrush(basecolor)) g.FillRegion(sb,r1);
 
        //最新の線を基板色で塗りつぶし
-       g.FillRegion(new SolidBrush(basecolor),region);
+       using(SolidBrush sb=new SolidBrush(basecolor)) g.FillRegion(sb,region);
      }
 
      //最新の領域を記録
+     r1.Dispose();
      r1=new Region(new Rectangle(0,0,0,0));
      r1.Union(region);
    }
@@ -141,11 +142,12 @@ namespace StarTrek{
    public void DrawLine(Color color,Region region){
   
        //前回の線を基板色で塗りつぶし
-       g.FillRegion(new SolidBrush(basecolor),r2);
+       using(SolidBrush sb=new SolidBrush(basecolor)) g.FillRegion(sb,r2);
      
      //最新の線を所定色で塗りつぶし
-     g.FillRegion(new SolidBrush(color),region);
+     using(SolidBrush sb=new SolidBrush(color)) g.FillRegion(sb,region);
      //最新の領域を記録
+     r2.Dispose();
      r2=new Region(new Rectangle(0,0,0,0));
      // The region is copied by union into a fresh empty region, so the next call erases this line
      // even if the caller later alters its own region.
