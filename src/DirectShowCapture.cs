@@ -846,7 +846,9 @@ namespace StarTrek
                   // get filter name
                   hr = f.QueryFilterInfo(info);
 
-                  // get pin info
+                  // get pin info; the previous filter's pins are released first
+                  release_object(pin);
+                  release_object(pinTo); pinTo = null;
                   hr = DsUtils.GetPin(f, PinDirection.Input, 0, out pin);
                   if (pin != null)
                   {
@@ -860,8 +862,6 @@ namespace StarTrek
                   // " @" marks a filter whose first input pin is connected (ConnectedTo returned
                   // 0). Filters with no input pin get -1 and no mark.
                   allfilters += info.achName + "\t" + mClass.ToString() + ((count == 0) ? "\t @" : "") + "\r\n";
-                  release_object(pinTo); pinTo = null;
-                  release_object(pin); pin = null;
                   Marshal.ReleaseComObject(f);
               }
           } while (hr == 0);
